@@ -1,0 +1,10 @@
+namespace Ixvilix.Core.Apps;
+
+/// <summary>
+/// Tells the caller whether Identifier is an exe file name or an AppUserModelId.
+/// </summary>
+public enum AppKind
+{
+    Executable,
+    Packaged,
+}
