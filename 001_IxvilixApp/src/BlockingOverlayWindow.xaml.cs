@@ -66,7 +66,7 @@ public partial class BlockingOverlayWindow : System.Windows.Window
         if (app?.IconPath is null) return null;
         try
         {
-            if (app.Kind == AppKind.Uwp)
+            if (app.Kind == AppKind.Packaged)
             {
                 var bitmap = new System.Windows.Media.Imaging.BitmapImage();
                 bitmap.BeginInit();
