@@ -50,13 +50,14 @@ public sealed class BlockingOverlayController
 
         foreach (var screen in System.Windows.Forms.Screen.AllScreens)
         {
-            var window = new BlockingOverlayWindow(displayName, app, OnGoHomeRequested)
-            {
-                Left = screen.Bounds.Left,
-                Top = screen.Bounds.Top,
-                Width = screen.Bounds.Width,
-                Height = screen.Bounds.Height,
-            };
+            var window = new BlockingOverlayWindow(displayName, app, OnGoHomeRequested);
+            // Screen bounds are in physical pixels, while WPF places windows in device-independent
+            // units. A window not shown yet reports the system DPI, which this process uses for both.
+            System.Windows.DpiScale dpi = System.Windows.Media.VisualTreeHelper.GetDpi(window);
+            window.Left = screen.Bounds.Left / dpi.DpiScaleX;
+            window.Top = screen.Bounds.Top / dpi.DpiScaleY;
+            window.Width = screen.Bounds.Width / dpi.DpiScaleX;
+            window.Height = screen.Bounds.Height / dpi.DpiScaleY;
             window.Show();
             window.Activate();
             _activeOverlays.Add(window);
