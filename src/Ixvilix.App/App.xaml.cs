@@ -35,14 +35,14 @@ public partial class App : System.Windows.Application
 
         // ModuleName is the file name only, with no directory. The fixed name is the fallback when
         // the main module can't be read.
-        string ownExecutablePath = System.Diagnostics.Process.GetCurrentProcess().MainModule?.ModuleName
+        string ownExecutableName = System.Diagnostics.Process.GetCurrentProcess().MainModule?.ModuleName
             ?? "Ixvilix.App.exe";
 
         SettingsStore = new SettingsStore();
         BlockedAppStore = new BlockedAppStore();
-        MonitoringService = new AppMonitoringService(BlockedAppStore, SettingsStore, ownExecutablePath);
+        MonitoringService = new AppMonitoringService(BlockedAppStore, SettingsStore, ownExecutableName);
         BluetoothHost = new RfcommHost(SettingsStore, MonitoringService);
-        AppCatalog = new AppCatalog(ownExecutablePath, AppPaths.IconCacheDirectory);
+        AppCatalog = new AppCatalog(ownExecutableName, AppPaths.IconCacheDirectory);
 
         // The catalog must be filled before the overlay controller and the selection window read
         // it. Running on the thread pool and then blocking keeps its continuations off the UI
