@@ -3,7 +3,6 @@ using Windows.ApplicationModel;
 using Windows.ApplicationModel.Core;
 using Windows.Foundation;
 using Windows.Management.Deployment;
-using Windows.Storage.Streams;
 
 namespace Ixvilix.Core.Apps;
 
@@ -103,8 +102,7 @@ public static class PackagedAppsScanner
     {
         try
         {
-            IRandomAccessStreamWithContentType stream;
-            using (stream = await displayInfo.GetLogo(new Size(48, 48)).OpenReadAsync())
+            using (var stream = await displayInfo.GetLogo(new Size(48, 48)).OpenReadAsync())
             {
                 Directory.CreateDirectory(iconCacheDirectory);
                 // Every invalid file-name character becomes '_', so "A!B" style ids with illegal
